@@ -1,0 +1,14 @@
+namespace AlteNor
+{
+    /// <summary>
+    /// Kinds of gift card and loyalty transactions; FundGC is explicitly 0 and the rest count up
+    /// from it, so reordering changes their numeric values.
+    /// </summary>
+    public enum BrabezoTransactionItemEnum
+    {
+        FundGC = 0,
+        RedeemGC,
+        IssueLylty,
+        RedeemLylty
+    }
+}
