@@ -7,8 +7,12 @@ namespace AlteNor
     public enum BrabezoTransactionItemEnum
     {
         FundGC = 0,
+        FundGiftCard = FundGC,
         RedeemGC,
+        RedeemGiftCard = RedeemGC,
         IssueLylty,
-        RedeemLylty
+        IssuePoints = IssueLylty,
+        RedeemLylty,
+        RedeemPoints = RedeemLylty
     }
 }

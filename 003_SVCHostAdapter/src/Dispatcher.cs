@@ -249,7 +249,7 @@ namespace SVCHostAdapter
 
                 _logger.DebugFormat("Funding gift card {0} for ${1}", giftCardNum, amount);
 
-                bool result = theBrabezoService.FundGiftCard(giftCardNum, amount, ref balances, ref brabezoError);
+                bool result = theBrabezoService.FundGiftCard(giftCardNum, amount, out balances, out brabezoError);
                 if (result == true)
                 {
                     _logger.Debug("Gift card successfully funded!");
@@ -292,7 +292,7 @@ namespace SVCHostAdapter
 
                 string giftCardNum = request.CardNum(_logger);
 
-                bool result = theBrabezoService.CheckBalance(giftCardNum, ref balances, ref brabezoError);
+                bool result = theBrabezoService.CheckBalance(giftCardNum, out balances, out brabezoError);
                 if (result == true)
                 {
                     responseMsg = request.ConvertToSuccessResponse(String.Format("Gift card balance = ${0:F2}", balances.GiftCard));
@@ -331,7 +331,7 @@ namespace SVCHostAdapter
 
                 decimal amount = Convert.ToDecimal(request.Amount);
 
-                bool result = theBrabezoService.GiftCardRedemption(giftCardNum, amount, ref balances, ref brabezoError);
+                bool result = credit ? theBrabezoService.FundGiftCard(giftCardNum, amount, out balances, out brabezoError) : theBrabezoService.GiftCardRedemption(giftCardNum, amount, out balances, out brabezoError);
                 if (result == true)
                 {
                     responseMsg = request.ConvertToSuccessResponse(String.Format("${0:F2} successfully redeemed.", balances.Processed));
@@ -372,7 +372,7 @@ namespace SVCHostAdapter
                 // SVAN is the same as a swiped card number
                 string giftCardNum = request.CardNum(_logger); 
 
-                bool result = theBrabezoService.TransactionReversal(giftCardNum, request.AuthorizationCode, ref balances, ref brabezoError);
+                bool result = theBrabezoService.TransactionReversal(giftCardNum, request.AuthorizationCode, out balances, out brabezoError);
                 if (result == true)
                 {
                     responseMsg = request.ConvertToSuccessResponse(String.Format("Transaction Reversed"));
@@ -413,7 +413,7 @@ namespace SVCHostAdapter
 
                 string rewardsMemberId = request.CardNum(_logger);
 
-                bool result = theBrabezoService.CheckBalance(rewardsMemberId, ref balances, ref brabezoError);
+                bool result = theBrabezoService.CheckBalance(rewardsMemberId, out balances, out brabezoError);
                 if (result == true)
                 {
                     responseMsg = request.ConvertToSuccessResponse(String.Format("Loyalty reward balance = {0:F2}", balances.LoyaltyPoints));
@@ -453,7 +453,7 @@ namespace SVCHostAdapter
 
                 decimal amount = Convert.ToDecimal(request.Amount);
 
-                bool result = theBrabezoService.EarnLoyalty(rewardsMemberId, amount, ref balances, ref brabezoError);
+                bool result = theBrabezoService.EarnLoyalty(rewardsMemberId, amount, out balances, out brabezoError);
                 if (result == true)
                 {
                     responseMsg = request.ConvertToSuccessResponse(String.Format("{0:F2} loyalty reward issued.", balances.Processed));
@@ -496,7 +496,7 @@ namespace SVCHostAdapter
 
                 decimal amount = Convert.ToDecimal(request.Amount);
 
-                bool result = theBrabezoService.RedeemLoyalty(rewardsMemberId, amount, ref balances, ref brabezoError);
+                bool result = theBrabezoService.RedeemLoyalty(rewardsMemberId, amount, out balances, out brabezoError);
                 if (result == true)
                 {
                     responseMsg = request.ConvertToSuccessResponse(String.Format("{0:F2} loyalty rewards successfully redeemed.", balances.Processed));

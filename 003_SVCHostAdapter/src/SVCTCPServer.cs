@@ -152,7 +152,7 @@ namespace SVCHostAdapter
                 {
                     logger.Debug("Processing ping message...");
                     // Just ECHO the request back
-                    responseBytes = message;
+                    responseBytes = message.Take(bytesRead).ToArray();
                 }
                 else if (islMsg is ISLMessage)
                 {

@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Windows.Forms;
+using Newtonsoft.Json;
+using SVCHostAdapter;
+using Xunit;
+using static Tests.Frames;
+
+namespace Tests
+{
+    // Starts SVCTCPServer as MainForm does, with Brabezo.Config at the very path it reads.
+    public class ServerTests : IDisposable
+    {
+        private const int Port = 5561;
+        private readonly string configPath = Application.StartupPath + "\\Brabezo.Config";
+        private readonly SVCTCPServer server;
+
+        public ServerTests()
+        {
+            var settings = Settings("POS1", "1234");
+            settings.MicrosTCPPort = Port.ToString();
+            File.WriteAllText(configPath, JsonConvert.SerializeObject(settings));
+            server = new SVCTCPServer(Log);
+        }
+
+        public void Dispose()
+        {
+            File.Delete(configPath);
+        }
+
+        private static byte[] Exchange(byte[] frame)
+        {
+            TcpClient client = null;
+            for (int tries = 0; client == null; tries++)
+            {
+                try { client = new TcpClient("127.0.0.1", Port); }
+                catch (SocketException) when (tries < 50) { System.Threading.Thread.Sleep(100); }
+            }
+            using (client)
+            using (var reply = new MemoryStream())
+            {
+                client.GetStream().Write(frame, 0, frame.Length);
+                client.GetStream().CopyTo(reply);
+                return reply.ToArray();
+            }
+        }
+
+        [Fact]
+        public void Start_ListensOnTheConfiguredPortAndAnswers()
+        {
+            try
+            {
+                byte[] reply = Exchange(Frame("POS1\x1c" + "BRABEZO", SvcBody("SV_ISSUE", "6000001", "<Amount>25.00</Amount>")));
+
+                Assert.Equal("A", Reply(reply).ResponseCode.Code);
+                Assert.Equal(25.0, Reply(reply).AccountBalance);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void Stop_FreesThePort()
+        {
+            Exchange(Frame("HDR", ""));
+            server.Stop();
+
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", Port));
+            var listener = new TcpListener(System.Net.IPAddress.Any, Port);
+            listener.Start();
+            listener.Stop();
+        }
+
+        [Fact]
+        public void Ping_IsEchoedByteForByte()
+        {
+            try
+            {
+                byte[] ping = Frame("HDR", "");
+
+                Assert.Equal(ping, Exchange(ping));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
