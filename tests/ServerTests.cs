@@ -53,10 +53,10 @@ namespace Tests
         {
             try
             {
-                byte[] reply = Exchange(Frame("POS1\x1c" + "BRABEZO", SvcBody("SV_ISSUE", "6000001", "<Amount>25.00</Amount>")));
+                SVCMessage reply = Reply(Exchange(Frame("POS1\x1c" + "BRABEZO", SvcBody("SV_ISSUE", "6000001", "<Amount>25.00</Amount>"))));
 
-                Assert.Equal("A", Reply(reply).ResponseCode.Code);
-                Assert.Equal(25.0, Reply(reply).AccountBalance);
+                Assert.Equal("A", reply.ResponseCode.Code);
+                Assert.Equal(25.0, reply.AccountBalance);
             }
             finally
             {
