@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Text;
+using System.Threading;
 using System.Xml.Linq;
 using AkrWinLibCLR;
 using log4net;
@@ -39,6 +41,22 @@ namespace Tests
             Assert.Equal("5001", reply.ItemNumber);
             Assert.False(string.IsNullOrEmpty(reply.AuthorizationCode));
             Assert.Equal("Gift card funded with $5.00", reply.DisplayMessage);
+
+            // A header with no target is answered too
+            reply = Reply(Dispatch(Frame("POS1", SvcBody("SV_ISSUE", "6000005", "<Amount>1.00</Amount>"))));
+            Assert.Equal(31.0, reply.AccountBalance);
+
+            // Amounts go to the host and come back with a decimal point whatever the regional settings
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(12.5, Send("SV_ISSUE", "6000018", "<Amount>12.50</Amount>").AccountBalance);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -78,18 +96,27 @@ namespace Tests
         public void Reversal_UndoesTheNamedTransaction()
         {
             Send("SV_ISSUE", "6000009", "<Amount>25.00</Amount>");
-            string id = Send("SV_REDEMPTION", "6000009", "<Amount>10.00</Amount>").AuthorizationCode;
-            string undo = "<Amount>10.00</Amount><Reversal>Y</Reversal><AuthorizationCode>" + id + "</AuthorizationCode>";
+            SVCMessage spent = Send("SV_REDEMPTION", "6000009", "<Amount>10.00</Amount><Reversal>N</Reversal>");
+            Assert.Equal(15.0, spent.AccountBalance);
+            Send("POINT_ISSUE", "7000009", "<Amount>20.00</Amount>");
+            string undo = "<Amount>10.00</Amount><Reversal>Y</Reversal><AuthorizationCode>" + spent.AuthorizationCode + "</AuthorizationCode>";
 
             SVCMessage reply = Send("SV_REDEMPTION", "6000009", undo);
             Assert.Equal("A", reply.ResponseCode.Code);
             Assert.Equal("Transaction Reversed", reply.DisplayMessage);
             Assert.Equal(25.0, reply.AccountBalance);
+            // The item of the transaction undone, not of the last call
+            Assert.Equal("501", reply.ItemNumber);
 
             // The same transaction can't be undone twice
             reply = Send("SV_REDEMPTION", "6000009", undo);
             Assert.Equal("D", reply.ResponseCode.Code);
             Assert.Equal(Host(AKRTransResponseCodes.AKR_RESP_BAD_TXN_FOR_ACCT), reply.ResponseCode.HostCode);
+
+            // Points are undone on the loyalty balance
+            string earned = Send("POINT_ISSUE", "7000009", "<Amount>5.00</Amount>").AuthorizationCode;
+            reply = Send("POINT_ISSUE", "7000009", "<Reversal>Y</Reversal><AuthorizationCode>" + earned + "</AuthorizationCode>");
+            Assert.Equal(20.0, reply.AccountBalance);
         }
 
         [Fact]

@@ -26,6 +26,8 @@ namespace Tests
             Assert.True(TransactionStore.PutTransactionId(key, "T-42", Log));
             Assert.Equal("T-42", TransactionStore.GetTransactionId(key, Log));
             Assert.Equal("", TransactionStore.GetTransactionId(key + "-unknown", Log));
+            // A write that fails says so
+            Assert.False(TransactionStore.PutTransactionId("missing\\" + key, "T-43", Log));
         }
     }
 }

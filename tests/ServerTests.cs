@@ -31,7 +31,7 @@ namespace Tests
             File.Delete(configPath);
         }
 
-        private static byte[] Exchange(byte[] frame)
+        private static byte[] Exchange(byte[] frame, int split = 0)
         {
             TcpClient client = null;
             for (int tries = 0; client == null; tries++)
@@ -42,7 +42,8 @@ namespace Tests
             using (client)
             using (var reply = new MemoryStream())
             {
-                client.GetStream().Write(frame, 0, frame.Length);
+                if (split > 0) { client.GetStream().Write(frame, 0, split); System.Threading.Thread.Sleep(200); }
+                client.GetStream().Write(frame, split, frame.Length - split);
                 client.GetStream().CopyTo(reply);
                 return reply.ToArray();
             }
@@ -57,6 +58,16 @@ namespace Tests
 
                 Assert.Equal("A", reply.ResponseCode.Code);
                 Assert.Equal(25.0, reply.AccountBalance);
+
+                // A second server on the busy port fails in its constructor, not in a thread of its own
+                var memory = new log4net.Appender.MemoryAppender();
+                log4net.Config.BasicConfigurator.Configure(log4net.LogManager.CreateRepository("busy"), memory);
+                new SVCTCPServer(log4net.LogManager.GetLogger("busy", "busy")).Stop();
+                Assert.DoesNotContain(memory.GetEvents(), e => e.RenderedMessage.StartsWith("Listening"));
+
+                // A frame past 4096 bytes that comes in two parts is read whole
+                byte[] big = Frame("POS1\x1c" + "BRABEZO", SvcBody("SV_BALANCE_INQUIRY", "6000001", "<TraceID>" + new string('7', 5000) + "</TraceID>"));
+                Assert.Equal(25.0, Reply(Exchange(big, 2000)).AccountBalance);
             }
             finally
             {

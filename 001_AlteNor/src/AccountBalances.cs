@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace AlteNor
 {
@@ -26,14 +27,14 @@ namespace AlteNor
 
         /// <summary>
         /// Blank or whitespace strings leave that field at zero. Non-blank text goes through
-        /// Convert.ToDecimal under the current culture and throws FormatException if it does not
+        /// Convert.ToDecimal under the invariant culture and throws FormatException if it does not
         /// parse, e.g. "12.50" gives 12.50M.
         /// </summary>
         public AccountBalances(string processed, string gift, string loyalty, string transactionId)
         {
-            if (!String.IsNullOrWhiteSpace(processed)) Processed = Convert.ToDecimal(processed);
-            if (!String.IsNullOrWhiteSpace(gift)) GiftCard = Convert.ToDecimal(gift);
-            if (!String.IsNullOrWhiteSpace(loyalty)) LoyaltyPoints = Convert.ToDecimal(loyalty);
+            if (!String.IsNullOrWhiteSpace(processed)) Processed = Convert.ToDecimal(processed, CultureInfo.InvariantCulture);
+            if (!String.IsNullOrWhiteSpace(gift)) GiftCard = Convert.ToDecimal(gift, CultureInfo.InvariantCulture);
+            if (!String.IsNullOrWhiteSpace(loyalty)) LoyaltyPoints = Convert.ToDecimal(loyalty, CultureInfo.InvariantCulture);
             TransactionId = transactionId;
         }
 

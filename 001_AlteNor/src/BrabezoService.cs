@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using AkrWinLibCLR;
 using log4net;
 
@@ -83,9 +84,9 @@ namespace AlteNor
 
                 AKRTransInterface.AKRTransSetAccountNumber(acctNo);
 
-                // The amount goes as decimal.ToString() under the current culture, so the decimal
-                // separator follows the machine's regional settings.
-                AKRTransInterface.AKRTransSetAmount(amount.ToString());
+                // The amount goes in the invariant culture, so the decimal separator is always a
+                // point whatever the machine's regional settings.
+                AKRTransInterface.AKRTransSetAmount(amount.ToString(CultureInfo.InvariantCulture));
 
                 AKRTransResponseCodes resp = AKRTransInterface.AKRSendTrans(AKRTransRequestCodes.AKR_TRANS_REQ_FUNDGIFT);
 
@@ -143,7 +144,7 @@ namespace AlteNor
 
                 AKRTransInterface.AKRTransSetAccountNumber(acctNo);
 
-                AKRTransInterface.AKRTransSetAmount(amount.ToString());
+                AKRTransInterface.AKRTransSetAmount(amount.ToString(CultureInfo.InvariantCulture));
 
                 AKRTransResponseCodes resp = AKRTransInterface.AKRSendTrans(AKRTransRequestCodes.AKR_TRANS_REQ_REDEEMGIFT);
 
@@ -255,7 +256,7 @@ namespace AlteNor
 
                 AKRTransInterface.AKRTransSetAccountNumber(acctNo);
 
-                AKRTransInterface.AKRTransSetAmount(amount.ToString());
+                AKRTransInterface.AKRTransSetAmount(amount.ToString(CultureInfo.InvariantCulture));
 
                 AKRTransResponseCodes resp = AKRTransInterface.AKRSendTrans(AKRTransRequestCodes.AKR_TRANS_REQ_EARNLOYALTY);
 
@@ -310,7 +311,7 @@ namespace AlteNor
 
                 AKRTransInterface.AKRTransSetAccountNumber(acctNo);
 
-                AKRTransInterface.AKRTransSetAmount(amount.ToString());
+                AKRTransInterface.AKRTransSetAmount(amount.ToString(CultureInfo.InvariantCulture));
 
                 AKRTransResponseCodes resp = AKRTransInterface.AKRSendTrans(AKRTransRequestCodes.AKR_TRANS_REQ_REDEEMLOYALTY);
 

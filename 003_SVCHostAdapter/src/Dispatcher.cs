@@ -133,7 +133,7 @@ namespace SVCHostAdapter
                             if (requestMsg.Reversal.Trim().ToUpper() == "N")
                                 responseSVCMsg = FundSVAccount(requestMsg);
                             else
-                                responseSVCMsg = VoidGiftCardTransaction(requestMsg);
+                                responseSVCMsg = VoidGiftCardTransaction(requestMsg, BrabezoTransactionItemEnum.FundGiftCard);
                             break;
 
                         // Micros FCCallValueCardBalance
@@ -146,7 +146,7 @@ namespace SVCHostAdapter
                             if (requestMsg.Reversal.Trim().ToUpper() == "N")
                                 responseSVCMsg = RedeemSVAccount(requestMsg, true);
                             else
-                                responseSVCMsg = VoidGiftCardTransaction(requestMsg);
+                                responseSVCMsg = VoidGiftCardTransaction(requestMsg, BrabezoTransactionItemEnum.RedeemGiftCard);
                             break;
 
                         // Micros FCCallValueCardRedemption
@@ -154,7 +154,7 @@ namespace SVCHostAdapter
                             if (requestMsg.Reversal.Trim().ToUpper() == "N")
                                 responseSVCMsg = RedeemSVAccount(requestMsg, false);
                             else
-                                responseSVCMsg = VoidGiftCardTransaction(requestMsg);
+                                responseSVCMsg = VoidGiftCardTransaction(requestMsg, BrabezoTransactionItemEnum.RedeemGiftCard);
                             break;
 
                         // ************************ LOYALTY FUNCTIONS ************************
@@ -170,7 +170,7 @@ namespace SVCHostAdapter
                             if (requestMsg.Reversal.Trim().ToUpper() == "N")
                                 responseSVCMsg = EarnPoints(requestMsg);
                             else
-                                responseSVCMsg = VoidGiftCardTransaction(requestMsg);
+                                responseSVCMsg = VoidGiftCardTransaction(requestMsg, BrabezoTransactionItemEnum.IssuePoints);
                             break;
 
                         // Micros FCCallLoyaltyCardRedemption
@@ -179,7 +179,7 @@ namespace SVCHostAdapter
                             if (requestMsg.Reversal.Trim().ToUpper() == "N")
                                 responseSVCMsg = RedeemPoints(requestMsg);
                             else
-                                responseSVCMsg = VoidGiftCardTransaction(requestMsg);
+                                responseSVCMsg = VoidGiftCardTransaction(requestMsg, BrabezoTransactionItemEnum.RedeemPoints);
                             break;
 
                         // ************************ COUPON FUNCTIONS ************************
@@ -360,7 +360,7 @@ namespace SVCHostAdapter
             }
         }
 
-        private static SVCMessage VoidGiftCardTransaction(SVCMessage request)
+        private static SVCMessage VoidGiftCardTransaction(SVCMessage request, BrabezoTransactionItemEnum item)
         {
             BrabezoError brabezoError = null;
 
@@ -379,8 +379,11 @@ namespace SVCHostAdapter
                     responseMsg.SVAN = request.SVAN;
                     responseMsg.Track2 = request.Track2;
                     responseMsg.Amount = Convert.ToDouble(balances.Processed);
-                    responseMsg.AccountBalance = Convert.ToDouble(balances.GiftCard);
-                    responseMsg.LocalBalance = Convert.ToDouble(balances.GiftCard);
+                    // A points transaction is undone on the loyalty balance, the rest on the gift card
+                    decimal balance = item == BrabezoTransactionItemEnum.IssuePoints || item == BrabezoTransactionItemEnum.RedeemPoints ? balances.LoyaltyPoints : balances.GiftCard;
+                    responseMsg.AccountBalance = Convert.ToDouble(balance);
+                    responseMsg.LocalBalance = Convert.ToDouble(balance);
+                    GetMicrosItemFromConfig(item, out type, out no);
                     responseMsg.ItemType = "T";
                     responseMsg.ItemNumber = no;
                     responseMsg.ResponseCode = new SVCResponseCode();

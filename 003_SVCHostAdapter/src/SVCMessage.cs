@@ -139,9 +139,9 @@ namespace SVCHostAdapter
             XmlSerializer serializer = new
               XmlSerializer(typeof(SVCMessage));
 
-            // Reversal comes only from whether the raw text contains "Reversal" after its first
-            // character, and it overwrites any parsed Reversal value. A null msg throws here.
-            bool isReversal = msg.IndexOf("Reversal") > 0;
+            // A Reversal element with a value keeps it; one with no value marks a reversal, and
+            // without the element the message is none. A null msg throws here.
+            bool isReversal = msg.IndexOf("<Reversal") > 0;
 
             serializer.UnknownNode
                 += new XmlNodeEventHandler(serializer_UnknownNode);
@@ -161,7 +161,8 @@ namespace SVCHostAdapter
                     serializer.Deserialize(xmlReader);
             }
 
-            message.Reversal = isReversal == true ? "Y" : "N";
+            if (string.IsNullOrWhiteSpace(message.Reversal))
+                message.Reversal = isReversal == true ? "Y" : "N";
 
             return message;
         }

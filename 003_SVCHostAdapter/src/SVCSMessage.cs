@@ -6,7 +6,7 @@ namespace SVCHostAdapter
     public class SVCSMessage : ISLMessageBase
     {
         private string m_originator;
-        private string m_target;
+        private string m_target = "";
 
         private SVCMessage m_message;
 
@@ -47,7 +47,7 @@ namespace SVCHostAdapter
 
         /// <summary>
         /// The header is originator, FS, target. Fields after the second are ignored, and a header
-        /// with no FS sets only the originator.
+        /// with no FS sets only the originator, leaving the target empty.
         /// </summary>
         private void ParseHeader(string hdr)
         {

@@ -57,9 +57,10 @@ namespace SVCHostAdapter
                 Dispatcher.Initialize(serverParams, logger);
 
                 int port = 0; 
-                Int32.TryParse(serverParams.MicrosTCPPort, out port);
+                port = Int32.Parse(serverParams.MicrosTCPPort);
             
                 tcpListener = new TcpListener(System.Net.IPAddress.Any, port);
+                tcpListener.Start();
                 
                 listenThread = new Thread(new ThreadStart(ListenForClients));
                 listenThread.Start();
@@ -79,7 +80,8 @@ namespace SVCHostAdapter
             // Send stop token!
             logger.Debug("Setting stop token");
             stopToken = true;
-            tcpListener.Server.Close();
+            if (tcpListener != null)
+                tcpListener.Server.Close();
 
             // Wait for service and it's thread to shut-down!
             while (this.running == true)
@@ -91,8 +93,6 @@ namespace SVCHostAdapter
 
         private void ListenForClients()
         {
-            tcpListener.Start();
-
             running = true;
 
             try
@@ -178,7 +178,8 @@ namespace SVCHostAdapter
                     responseBytes = svcsResponse.ToBytes(); 
                 }
                 
-                logger.DebugFormat("Returning buffer: {0}", encoder.GetString(responseBytes));
+                if (responseBytes != null)
+                    logger.DebugFormat("Returning buffer: {0}", encoder.GetString(responseBytes));
 
                 return responseBytes;
             }
@@ -210,7 +211,16 @@ namespace SVCHostAdapter
 
                 try
                 {
-                    bytesRead = clientStream.Read(requestBuffer, 0, 4096);
+                    // A frame may come in several reads: read on until its closing EOT (4) or the
+                    // end of the stream, growing the buffer as it fills.
+                    int read;
+                    do
+                    {
+                        if (bytesRead == requestBuffer.Length)
+                            Array.Resize(ref requestBuffer, requestBuffer.Length * 2);
+                        read = clientStream.Read(requestBuffer, bytesRead, requestBuffer.Length - bytesRead);
+                        bytesRead += read;
+                    } while (read > 0 && requestBuffer[bytesRead - 1] != 4);
                 }
                 catch (Exception ex)
                 {

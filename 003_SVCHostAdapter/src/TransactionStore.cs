@@ -23,6 +23,7 @@ namespace SVCHostAdapter
             catch (Exception ex)
             {
                 logger.ErrorFormat("PutTransactionId: {0}. Dir: {1} File: {2}", ex.Message, transactionDir, transactionId);
+                return false;
             }
 
             return true;

@@ -3,6 +3,7 @@
 // transactions kept in memory; nothing is dialled. Only the members that AlteNor calls are here.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace AkrWinLibCLR
 {
@@ -129,11 +130,11 @@ namespace AkrWinLibCLR
             if (String.IsNullOrWhiteSpace(_accountNumber))
                 return AKRTransResponseCodes.AKR_RESP_NUMBER_MISSING;
 
-            // The amount is text in the current culture, as the caller's decimal.ToString() gives it.
+            // Amounts and balances are text with a decimal point, whatever the caller's culture.
             decimal amount = 0;
             if (_amount != null)
             {
-                if (!Decimal.TryParse(_amount, out amount))
+                if (!Decimal.TryParse(_amount, NumberStyles.Number, CultureInfo.InvariantCulture, out amount))
                     return GenericError(GENERIC_BAD_AMOUNT);
                 if (amount <= 0)
                     return AKRTransResponseCodes.AKR_RESP_BELOW_MINIMUM_ERROR;
@@ -193,9 +194,9 @@ namespace AkrWinLibCLR
             _resultTransID = Convert.ToString(++_lastTransNo);
             _transactions[_resultTransID] = new Transaction { AccountNumber = _accountNumber, Request = request,
                 Processed = processed, GiftChange = giftChange, LoyaltyChange = loyaltyChange };
-            _processedAmount = processed.ToString();
-            _giftBalance = account.Gift.ToString();
-            _loyaltyBalance = account.Loyalty.ToString();
+            _processedAmount = processed.ToString(CultureInfo.InvariantCulture);
+            _giftBalance = account.Gift.ToString(CultureInfo.InvariantCulture);
+            _loyaltyBalance = account.Loyalty.ToString(CultureInfo.InvariantCulture);
             return AKRTransResponseCodes.AKR_RESP_SUCCESS;
         }
 
