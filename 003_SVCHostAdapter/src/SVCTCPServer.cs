@@ -56,8 +56,7 @@ namespace SVCHostAdapter
 
                 Dispatcher.Initialize(serverParams, logger);
 
-                int port = 0; 
-                port = Int32.Parse(serverParams.MicrosTCPPort);
+                int port = Int32.Parse(serverParams.MicrosTCPPort);
             
                 tcpListener = new TcpListener(System.Net.IPAddress.Any, port);
                 tcpListener.Start();
