@@ -27,7 +27,7 @@ namespace AlteNor
         /// </summary>
         public BrabezoError()
         {
-            Code = Convert.ToInt32(AkrWinLibCLR.AKRTransResponseCodes.Success);
+            Code = Convert.ToInt32(AkrWinLibCLR.AKRTransResponseCodes.AKR_RESP_SUCCESS);
             Message = "Success!";
         }
         public BrabezoError(int code, string message)

@@ -42,8 +42,7 @@ namespace AkrWinLibCLR
         AKR_RESP_GENERIC_ERROR,
         AKR_RESP_INVALID_AUTHCODE,
         AKR_RESP_BAD_TXN_FOR_ACCT,
-        AKR_RESP_DUPLICATE_REG_DEVICE_ERROR,
-        Success = AKR_RESP_SUCCESS
+        AKR_RESP_DUPLICATE_REG_DEVICE_ERROR
     }
 
     public static class AKRTransInterface
