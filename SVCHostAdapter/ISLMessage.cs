@@ -132,14 +132,14 @@ namespace SVCHostAdapter
             byte[] buffer = new byte[bufferLen];
 
             int pos = 0;
-            buffer[pos] = 1; pos++;
+            buffer[pos] = SOH; pos++;
 
             byte[] tmp = Encoding.ASCII.GetBytes(m_target);
             Buffer.BlockCopy(tmp, 0, buffer, pos, tmp.Length);
             pos += tmp.Length;
 
-            buffer[pos] = 2; pos++;
-            buffer[pos] = 28; pos++;
+            buffer[pos] = STX; pos++;
+            buffer[pos] = FS; pos++;
 
             if (!string.IsNullOrWhiteSpace(m_appSeqNo))
             {
@@ -170,7 +170,7 @@ namespace SVCHostAdapter
                 Buffer.BlockCopy(tmp, 0, buffer, pos, tmp.Length);
                 pos += tmp.Length;
 
-                buffer[pos] = 28; pos++;
+                buffer[pos] = FS; pos++;
             }
 
             for (int i = 0; i < m_parameters.Count; i++)
@@ -179,7 +179,7 @@ namespace SVCHostAdapter
                 Buffer.BlockCopy(tmp, 0, buffer, pos, tmp.Length);
                 pos += tmp.Length;
 
-                buffer[pos] = 28;
+                buffer[pos] = FS;
                 pos++;
             }
 
@@ -187,8 +187,8 @@ namespace SVCHostAdapter
             Buffer.BlockCopy(tmp, 0, buffer, pos, tmp.Length);
             pos += tmp.Length;
 
-            buffer[pos] = 3; pos++;
-            buffer[pos] = 4; pos++;
+            buffer[pos] = ETX; pos++;
+            buffer[pos] = EOT; pos++;
 
             // Trims the buffer to the bytes actually written.
             byte[] returnBuffer = new byte[pos];
