@@ -375,7 +375,7 @@ namespace SVCHostAdapter
                 bool result = theBrabezoService.TransactionReversal(giftCardNum, request.AuthorizationCode, out balances, out brabezoError);
                 if (result == true)
                 {
-                    responseMsg = request.ConvertToSuccessResponse(String.Format("Transaction Reversed"));
+                    responseMsg = request.ConvertToSuccessResponse("Transaction Reversed");
                     responseMsg.SVAN = request.SVAN;
                     responseMsg.Track2 = request.Track2;
                     responseMsg.Amount = Convert.ToDouble(balances.Processed);

@@ -168,7 +168,7 @@ namespace SVCHostAdapter
                     SVCSMessage svcsMsg = islMsg as SVCSMessage;
 
                     // Dispatch the SVC message and get a response
-                    SVCMessage responseMsg = Dispatcher.DispatchRequest((islMsg as SVCSMessage).Message);
+                    SVCMessage responseMsg = Dispatcher.DispatchRequest(svcsMsg.Message);
                     
                     // Build an SVCS response
                     SVCSMessage svcsResponse = svcsMsg.ConvertToResponse(responseMsg);
@@ -200,8 +200,6 @@ namespace SVCHostAdapter
 
             try
             {
-                System.Net.Sockets.Socket socket = tcpClient.Client;
-
                 NetworkStream clientStream = tcpClient.GetStream(); 
                
                 byte[] requestBuffer = new byte[4096];

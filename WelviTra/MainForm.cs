@@ -22,7 +22,7 @@ namespace WelviTra {
 
             // Sixty asterisks mark the start of this window's log entries; MainForm_FormClosed
             // writes the matching end line.
-            this.Logger.Debug(string.Format("{0}", new string('*', 60)));
+            this.Logger.Debug(new string('*', 60));
 
             // The check skips the reflection and file lookup when Info logging is off.
             if (this.Logger.IsInfoEnabled) {
@@ -51,7 +51,7 @@ namespace WelviTra {
         }
 
         private void MainForm_FormClosed(object sender, FormClosedEventArgs e) {
-            this.Logger.Debug(string.Format("{0}", new string('*', 60)));
+            this.Logger.Debug(new string('*', 60));
         }
 
         protected override void Dispose(bool disposing) {
