@@ -32,8 +32,8 @@ namespace SVCHostAdapter
         private static BrabezoService _brabezoSvc = null;
         private static BrabezoServerParameters _brabezoParams = new BrabezoServerParameters();
 
-        private static string type;
-        private static string no;
+        private static string _itemType;
+        private static string _itemNumber;
 
 
         private static BrabezoService theBrabezoService
@@ -260,9 +260,9 @@ namespace SVCHostAdapter
                     responseMsg.Amount = Convert.ToDouble(balances.Processed);
                     responseMsg.AccountBalance = Convert.ToDouble(balances.GiftCard);
                     responseMsg.LocalBalance = Convert.ToDouble(balances.GiftCard);
-                    GetMicrosItemFromConfig(BrabezoTransactionItemEnum.FundGiftCard, out type, out no);
-                    responseMsg.ItemType = type;
-                    responseMsg.ItemNumber = no;
+                    GetMicrosItemFromConfig(BrabezoTransactionItemEnum.FundGiftCard, out _itemType, out _itemNumber);
+                    responseMsg.ItemType = _itemType;
+                    responseMsg.ItemNumber = _itemNumber;
                     responseMsg.AuthorizationCode = balances.TransactionId;
                 }
                 else
@@ -340,9 +340,9 @@ namespace SVCHostAdapter
                     responseMsg.Amount = Convert.ToDouble(balances.Processed);
                     responseMsg.AccountBalance = Convert.ToDouble(balances.GiftCard);
                     responseMsg.LocalBalance = Convert.ToDouble(balances.GiftCard);
-                    GetMicrosItemFromConfig(BrabezoTransactionItemEnum.RedeemGiftCard, out type, out no);
-                    responseMsg.ItemType = type;
-                    responseMsg.ItemNumber = no;
+                    GetMicrosItemFromConfig(BrabezoTransactionItemEnum.RedeemGiftCard, out _itemType, out _itemNumber);
+                    responseMsg.ItemType = _itemType;
+                    responseMsg.ItemNumber = _itemNumber;
                     responseMsg.AuthorizationCode = balances.TransactionId;
                 }
                 else
@@ -383,9 +383,9 @@ namespace SVCHostAdapter
                     decimal balance = item == BrabezoTransactionItemEnum.IssuePoints || item == BrabezoTransactionItemEnum.RedeemPoints ? balances.LoyaltyPoints : balances.GiftCard;
                     responseMsg.AccountBalance = Convert.ToDouble(balance);
                     responseMsg.LocalBalance = Convert.ToDouble(balance);
-                    GetMicrosItemFromConfig(item, out type, out no);
+                    GetMicrosItemFromConfig(item, out _itemType, out _itemNumber);
                     responseMsg.ItemType = "T";
-                    responseMsg.ItemNumber = no;
+                    responseMsg.ItemNumber = _itemNumber;
                     responseMsg.ResponseCode = new SVCResponseCode();
                     responseMsg.ResponseCode.Code = "A";
                 }
@@ -465,9 +465,9 @@ namespace SVCHostAdapter
                     responseMsg.Amount = Convert.ToDouble(balances.Processed);
                     responseMsg.AccountBalance = Convert.ToDouble(balances.LoyaltyPoints);
                     responseMsg.LocalBalance = Convert.ToDouble(balances.LoyaltyPoints);
-                    GetMicrosItemFromConfig(BrabezoTransactionItemEnum.IssuePoints, out type, out no);
-                    responseMsg.ItemType = type;
-                    responseMsg.ItemNumber = no;
+                    GetMicrosItemFromConfig(BrabezoTransactionItemEnum.IssuePoints, out _itemType, out _itemNumber);
+                    responseMsg.ItemType = _itemType;
+                    responseMsg.ItemNumber = _itemNumber;
                     responseMsg.AuthorizationCode = balances.TransactionId;
                 }
                 else
@@ -508,9 +508,9 @@ namespace SVCHostAdapter
                     responseMsg.Amount = Convert.ToDouble(balances.Processed);
                     responseMsg.AccountBalance = Convert.ToDouble(balances.LoyaltyPoints);
                     responseMsg.LocalBalance = Convert.ToDouble(balances.LoyaltyPoints);
-                    GetMicrosItemFromConfig(BrabezoTransactionItemEnum.RedeemPoints, out type, out no);
-                    responseMsg.ItemType = type;
-                    responseMsg.ItemNumber = no;
+                    GetMicrosItemFromConfig(BrabezoTransactionItemEnum.RedeemPoints, out _itemType, out _itemNumber);
+                    responseMsg.ItemType = _itemType;
+                    responseMsg.ItemNumber = _itemNumber;
                     responseMsg.AuthorizationCode = balances.TransactionId;
                 }
                 else

@@ -18,7 +18,7 @@ namespace SVCHostAdapter
         /// Joins originator and target with FS, e.g. "A" and "B" give A, FS, B. A space inside
         /// either value also turns into FS.
         /// </summary>
-        public string Header2
+        public string Header
         {
             get
             {
